@@ -16,8 +16,12 @@ namespace ValviNo {
       try {
 				CheckLicense();
         Message msg = new Message(message, body, _licenseText, _licenseHtml);
-        Config conf = new Config(config);
-        conf.Client.Send(msg.MailMessage);
+        using(msg.MailMessage) {
+          Config conf = new Config(config);
+          using(conf.Client) {
+            conf.Client.Send(msg.MailMessage);
+          }
+        }
         return "1";
       } catch(Exception ex) {
         return ex.Message;

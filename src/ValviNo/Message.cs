@@ -8,7 +8,7 @@ namespace ValviNo {
 
     // Constructors
     public Message(string message, string body, string licenseText, string licenseHtml) {
-      string[] p = message.Split('\n');
+      string[] p = message.Replace("\r\n", "\n").Split('\n');
       if(p.Length < 10) {
         int len = p.Length;
         Array.Resize<string>(ref p, 10);

@@ -11,7 +11,7 @@ namespace ValviNo {
 
     // Constructors
     public Config(string config) {
-      string[] p = config.Split('\n');
+      string[] p = config.Replace("\r\n", "\n").Split('\n');
       if(p.Length < 8) {
         int len = p.Length;
         Array.Resize<string>(ref p, 8);
@@ -23,7 +23,7 @@ namespace ValviNo {
       // server requires secure connection (SSL)	0=False; 1=Negotiate; 2=True
       Client = new SmtpClient();
       int port = 0;
-      Client.Port = (Int32.TryParse(p[2], out port) ? port : 0);
+      Client.Port = (Int32.TryParse(p[2], out port) ? port : 25);
       Client.Host = p[3];
       Client.Credentials = new NetworkCredential(p[5], p[6]);
       int ssl = 0;

@@ -42,6 +42,27 @@ namespace ValviNo.Tests {
       Assert.StartsWith("Figures attached." + Notice.Replace("\r\n", "\n"), mail.Body); // the parser turns \r\n into \n
       Assert.EndsWith("\nwww.vendor.example", mail.Body);
       Assert.Single(mail.Attachments);
+      File.Open(attachment, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose(); // the file is released
+    }
+
+    [Fact]
+    public void ReadsMessageWithWindowsLineEndings() {
+      string message = String.Join("\r\n", "Notice", "desk@example.com", "ann@example.com", "", "", "", "HTML");
+
+      Assert.Equal("1", _api.SendMail(message, Config(), "<p>Hello</p>"));
+
+      SmtpMessage received = Assert.Single(_server.ReceivedEmail);
+      Assert.Equal("Notice", received.Subject);
+      Assert.True(MailMessageMimeParser.ParseMessage(received.Data).IsBodyHtml);
+    }
+
+    [Fact]
+    public void ConfigTakesWindowsLineEndingsAndTheSmtpPortByDefault() {
+      Config config = new Config("\r\n\r\n587\r\nmail.example.com\r\n\r\nuser\r\nsecret");
+      Assert.Equal("mail.example.com", config.Client.Host);
+      Assert.Equal("user", ((NetworkCredential)config.Client.Credentials).UserName);
+      Assert.Equal("secret", ((NetworkCredential)config.Client.Credentials).Password);
+      Assert.Equal(25, new Config("\n\n\nmail.example.com").Client.Port);
     }
 
     [Fact]
