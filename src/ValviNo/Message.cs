@@ -31,8 +31,7 @@ namespace ValviNo {
       } else {
         MailMessage.Body = body;
       }
-      int intp = StringToInt(p[7]); // 0=low; 1=normal; 2=high
-      switch(intp) {
+      switch(StringToInt(p[7])) { // 0=low; 1=normal; 2=high
         case 0:
           MailMessage.Priority = MailPriority.Low;
           break;
